@@ -70,27 +70,27 @@ namespace Melretro.ArfSample
 			engine.Accelerate();
 
 			//▼ キーでObject移動
-			if (engine.KeyState[Key.Up])
+			if (engine.KeyState.Presses(Key.Up))
 				position.Z += 0.01f;
-			if (engine.KeyState[Key.Right])
+			if (engine.KeyState.Presses(Key.Right))
 				position.X += 0.01f;
-			if (engine.KeyState[Key.Down])
+			if (engine.KeyState.Presses(Key.Down))
 				position.Z -= 0.01f;
-			if (engine.KeyState[Key.Left])
+			if (engine.KeyState.Presses(Key.Left))
 				position.X -= 0.01f;
 
 			//▼ キーでスケールと回転を変更
-			if (engine.KeyState[Key.Z])
+			if (engine.KeyState.Presses(Key.Z))
 				scale.X *= 1f / 1.01f;
-			if (engine.KeyState[Key.X])
+			if (engine.KeyState.Presses(Key.X))
 				scale.X *= 1.01f;
-			if (engine.KeyState[Key.C])
+			if (engine.KeyState.Presses(Key.C))
 				scale.Y *= 1f / 1.01f;
-			if (engine.KeyState[Key.V])
+			if (engine.KeyState.Presses(Key.V))
 				scale.Y *= 1.01f;
-			if (engine.KeyState[Key.A])
+			if (engine.KeyState.Presses(Key.A))
 				direction -= 0.1f;
-			if (engine.KeyState[Key.S])
+			if (engine.KeyState.Presses(Key.S))
 				direction += 0.1f;
 
 

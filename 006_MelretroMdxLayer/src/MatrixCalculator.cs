@@ -109,7 +109,7 @@ namespace Melretro.MdxLayer
     /// <summary>
     /// 自身の上方向ベクトルを返す。
     /// </summary>
-    public static Vector3 GetLocalY(Matrix rotation, bool isNormalized = false)
+    public static Vector3 GetLocalY(this Matrix rotation, bool isNormalized = false)
     {
       Vector3 localY = new Vector3(rotation.M21, rotation.M22, rotation.M23);
 
@@ -122,7 +122,7 @@ namespace Melretro.MdxLayer
     /// <summary>
     /// 自身の正面方向ベクトルを返す。
     /// </summary>
-    public static Vector3 GetLocalZ(Matrix rotation, bool isNormalized = false)
+    public static Vector3 GetLocalZ(this Matrix rotation, bool isNormalized = false)
     {
       Vector3 localZ = new Vector3(rotation.M31, rotation.M32, rotation.M33);
 
@@ -166,17 +166,16 @@ namespace Melretro.MdxLayer
       float max = (float)(Math.PI * 2);
       if (angle < 0)
       {
-        // The offset doubles 2π each time. The result is therefore only guaranteed to land in [0,
-        // 2π) for inputs within one period.
-        while (angle < -max)
-          max *= 2;
-        return angle + max;
+        // Steps by 2π until the angle lands in [0, 2π).
+        while (angle < 0)
+          angle += max;
+        return angle;
       }
       if (max <= angle)
       {
-        while (max < angle)
-          max *= 2;
-        return angle - max;
+        while (max <= angle)
+          angle -= max;
+        return angle;
       }
       return angle;
     }
@@ -184,7 +183,7 @@ namespace Melretro.MdxLayer
     /// <summary>
     /// yaw（ローカルのy軸を中心に左右回転角）を加算する。
     /// </summary>
-    public static Matrix RotateLocalYaw(Matrix rotation, float yaw)
+    public static Matrix RotateLocalYaw(this Matrix rotation, float yaw)
     {
       return Matrix.Multiply(rotation, Matrix.RotationAxis(GetLocalY(rotation, false), yaw));
     }
@@ -192,7 +191,7 @@ namespace Melretro.MdxLayer
     /// <summary>
     /// pitch（ローカルのx軸を中心に上下回転角）を加算する。
     /// </summary>
-    public static Matrix RotateLocalPitch(Matrix rotation, float pitch)
+    public static Matrix RotateLocalPitch(this Matrix rotation, float pitch)
     {
       return Matrix.Multiply(rotation, Matrix.RotationAxis(GetLocalX(rotation, false), pitch));
     }
@@ -205,7 +204,7 @@ namespace Melretro.MdxLayer
       return Matrix.Multiply(rotation, Matrix.RotationAxis(GetLocalZ(rotation, false), roll));
     }
 
-    public static Matrix RotateToTarget(Matrix rotation, Vector3 targetDirection, float angle)
+    public static Matrix RotateToTarget(this Matrix rotation, Vector3 targetDirection, float angle)
     {
       Vector3 cross = Vector3.Cross(GetLocalZ(rotation, false), targetDirection);
 

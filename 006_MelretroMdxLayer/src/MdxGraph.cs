@@ -105,7 +105,7 @@ namespace Melretro.MdxLayer {
         /// 原点を基準にした 3 次元直交座標系の各座標軸をワイヤーで描画します。
         /// </summary>
         /// <param name="lineLength">３座標軸のラインの長さを指定します。</param>
-        public static void DrawXyzAxis(Device device, Matrix world, float lineLength) {
+        public static void DrawXyzAxis(this Device device, Matrix world, float lineLength) {
             // ライティング状態を退避
             bool isLighting = device.RenderState.Lighting;
 
@@ -164,7 +164,7 @@ namespace Melretro.MdxLayer {
         /// <param name="world"></param>
         /// <param name="lineLength">描画する平面の長さ。例えば lineLength を 150 と指定したら 300x300 の平面が原点を中心に描画されます。</param>
         /// <param name="lineNumber">平面内のライン本数。</param>
-        public static void DrawXPlane(Device device, Matrix world, float lineLength, int lineNumber, Color color) {
+        public static void DrawXPlane(this Device device, Matrix world, float lineLength, int lineNumber, Color color) {
             // ライティング状態を退避
             bool isLighting = device.RenderState.Lighting;
 
@@ -203,7 +203,7 @@ namespace Melretro.MdxLayer {
         /// <summary>
         /// 平面を Y 軸を中心に何度でも回転できるような格好良いアレで描画します。
         /// </summary>
-        public static void DrawYPlane(Device device, Matrix world, float lineLength, int lineNumber, Color color) {
+        public static void DrawYPlane(this Device device, Matrix world, float lineLength, int lineNumber, Color color) {
             // ライティング状態を退避
             bool isLighting = device.RenderState.Lighting;
 
@@ -242,7 +242,7 @@ namespace Melretro.MdxLayer {
         /// <summary>
         /// 平面を Z 軸を中心に何度でも回転できるような格好良いアレで描画します。
         /// </summary>
-        public static void DrawZPlane(Device device, Matrix world, float lineLength, int lineNumber, Color color) {
+        public static void DrawZPlane(this Device device, Matrix world, float lineLength, int lineNumber, Color color) {
             // ライティング状態を退避
             bool isLighting = device.RenderState.Lighting;
 

@@ -139,7 +139,7 @@ namespace Melretro.TpsSample
 			{ accele = -BRAKE; }
 
             // ロックオン切り替え
-            if (engine.KeyState[Key.X] == (MdxInput.PressFlags.Pressed | MdxInput.PressFlags.Triggered))
+            if (engine.KeyState[Key.X] == (MdxInput.PressFlags.Press | MdxInput.PressFlags.Change))
             { IsLockon = !IsLockon; }
             // 常に原点を正面とするかどうか
             if (IsLockon)

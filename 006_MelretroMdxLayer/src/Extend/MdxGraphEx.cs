@@ -13,7 +13,7 @@ namespace Melretro.MdxLayer.Extend
         /// frame's result, siblings get the same parent matrix. Call before drawing so skinned
         /// bones use current matrices.
         /// </summary>
-        public static void UpdateCombinedMatrix(ModelFrame frame, Microsoft.DirectX.Matrix world)
+        public static void UpdateCombinedMatrix(this ModelFrame frame, Microsoft.DirectX.Matrix world)
         {
             frame.CombinedMatrix = frame.TransformationMatrix * world;
             if (frame.FrameFirstChild != null)
@@ -32,7 +32,7 @@ namespace Melretro.MdxLayer.Extend
             drawF(arf.FrameHierarchy);
         }
 
-        public static void DrawArf(ModelFrame rootFrame)
+        public static void DrawArf(this ModelFrame rootFrame)
         {
             drawF(rootFrame);
         }
