@@ -12,10 +12,10 @@ using System.Windows.Forms;
 
 namespace Microsoft.DirectX.Direct3D
 {
-    [Flags] public enum ClearFlags { Target = 1, ZBuffer = 2, Stencil = 4 }
+    [Flags] public enum ClearFlags { Target = 1, ZBuffer = 2 }
     [Flags] public enum CreateFlags { SoftwareVertexProcessing = 0x20, HardwareVertexProcessing = 0x40, PureDevice = 0x10 }
-    [Flags] public enum SpriteFlags { None = 0, AlphaBlend = 0x10, SortDepthBackToFront = 0x80 }
-    [Flags] public enum VertexFormats { None = 0, Position = 0x2, Normal = 0x10, Diffuse = 0x40 }
+    [Flags] public enum SpriteFlags { AlphaBlend = 0x10, SortDepthBackToFront = 0x80 }
+    [Flags] public enum VertexFormats { Position = 0x2, Normal = 0x10, Diffuse = 0x40 }
     [Flags] public enum MeshFlags { OptimizeVertexCache = 0x4000000, SystemMemory = 0x110, Managed = 0x220 }
     public enum DeviceType { Hardware = 1 }
     public enum Format { Unknown = 0, A8R8G8B8 = 21, X8R8G8B8 = 22, R5G6B5 = 23 }
@@ -28,11 +28,11 @@ namespace Microsoft.DirectX.Direct3D
     public enum TransformType { View = 2, Projection = 3, World = 256 }
     public enum PrimitiveType { LineList = 2 }
     public enum Usage { None = 0 }
-    public enum Pool { Managed = 1, SystemMemory = 2 }
+    public enum Pool { Managed = 1 }
     public enum LockFlags { None = 0 }
     public enum ImageFileFormat { Bmp = 0 }
     public enum BackBufferType { Mono = 0 }
-    public enum LightType { Point = 1, Spot = 2, Directional = 3 }
+    public enum LightType { Directional = 3 }
     public enum Blend { Zero = 1, One = 2, SourceAlpha = 5, InvSourceAlpha = 6, InvDestinationColor = 10 }
     public enum VertexBlend { Disable = 0, OneWeights = 1, TwoWeights = 2, ThreeWeights = 3, ZeroWeights = 256 }
     public enum BlendOperation { }

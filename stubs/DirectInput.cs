@@ -11,7 +11,7 @@ namespace Microsoft.DirectX.DirectInput
     public enum DeviceClass { GameControl = 4 }
     public enum EnumDevicesFlags { AttachedOnly = 1 }
     public enum DeviceDataFormat { Keyboard, Mouse, Joystick }
-    [Flags] public enum CooperativeLevelFlags { Exclusive = 1, NonExclusive = 2, Foreground = 4, Background = 8 }
+    [Flags] public enum CooperativeLevelFlags { Exclusive = 1, NonExclusive = 2, Background = 8 }
     public enum ParameterHow { ById = 1 }
     [Flags] public enum DeviceObjectTypeFlags { Axis = 3 }
 
@@ -72,8 +72,8 @@ namespace Microsoft.DirectX.DirectInput
     {
         public InputRange(int min, int max) { Min = min; Max = max; }
 
-        public int Min { get; private set; }
-        public int Max { get; private set; }
+        internal int Min { get; private set; }
+        internal int Max { get; private set; }
     }
 
     public class DeviceProperties
@@ -156,7 +156,7 @@ namespace Microsoft.DirectX.DirectInput
             { Keys.F6, Key.F6 }, { Keys.F7, Key.F7 }, { Keys.F8, Key.F8 }, { Keys.F9, Key.F9 }, { Keys.F10, Key.F10 },
             { Keys.NumLock, Key.Numlock }, { Keys.Scroll, Key.Scroll }, { Keys.NumPad7, Key.NumPad7 },
             { Keys.NumPad8, Key.NumPad8 }, { Keys.NumPad9, Key.NumPad9 }, { Keys.Subtract, Key.NumPadMinus },
-            { Keys.NumPad4, Key.NumPad4 }, { Keys.NumPad5, Key.NumPad5 }, { Keys.NumPad6, Key.NumPad6 },
+            { Keys.NumPad4, Key.NumPad4 }, { Keys.NumPad5, Key.NumPad5 }, { Keys.Clear, Key.NumPad5 }, { Keys.NumPad6, Key.NumPad6 },
             { Keys.Add, Key.NumPadPlus }, { Keys.NumPad1, Key.NumPad1 }, { Keys.NumPad2, Key.NumPad2 },
             { Keys.NumPad3, Key.NumPad3 }, { Keys.NumPad0, Key.NumPad0 }, { Keys.Decimal, Key.NumPadPeriod },
             { Keys.F11, Key.F11 }, { Keys.F12, Key.F12 }, { Keys.RControlKey, Key.RightControl }, { Keys.Divide, Key.Divide },

@@ -8,7 +8,7 @@ using System.Windows.Forms;
 namespace Microsoft.DirectX.DirectSound
 {
     public enum CooperativeLevel { Normal = 1, Priority = 2 }
-    public enum BufferPlayFlags { Default = 0, Looping = 1 }
+    public enum BufferPlayFlags { Default = 0 }
 
     public class Device : IDisposable
     {
@@ -48,7 +48,7 @@ namespace Microsoft.DirectX.DirectSound
             set { volume = Math.Max(-10000, Math.Min(0, value)); }
         }
 
-        public int CurrentPosition { get; private set; }
+        internal int CurrentPosition { get; private set; }
 
         public void Play(int priority, BufferPlayFlags flags) { playing = true; }
 

@@ -74,8 +74,6 @@ namespace Microsoft.DirectX
         {
             return new Vector3(left.X * right, left.Y * right, left.Z * right);
         }
-
-        public override string ToString() { return X + ", " + Y + ", " + Z; }
     }
 
     public struct Plane

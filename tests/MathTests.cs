@@ -9,7 +9,7 @@ namespace Melretro.Tests
     {
         static void near(Vector3 expected, Vector3 actual)
         {
-            Assert.True((expected - actual).Length() < 1e-4f, "expected " + expected + " but was " + actual);
+            Assert.True((expected - actual).Length() < 1e-4f, "expected " + expected.X + ", " + expected.Y + ", " + expected.Z + " but was " + actual.X + ", " + actual.Y + ", " + actual.Z);
         }
 
         [Fact]
