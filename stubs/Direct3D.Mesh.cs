@@ -290,8 +290,16 @@ namespace Microsoft.DirectX.Direct3D
         }
 
         readonly Bone[] bones;
+        /// <summary>The bones with a weight on each vertex.</summary>
+        readonly Dictionary<int, HashSet<int>> vertexBones = new Dictionary<int, HashSet<int>>();
 
-        internal SkinInformation(Bone[] bones) { this.bones = bones; }
+        internal SkinInformation(Bone[] bones)
+        {
+            this.bones = bones;
+            for (int b = 0; b < bones.Length; b++)
+                for (int i = 0; i < bones[b].Vertices.Length; i++)
+                    if (bones[b].Weights[i] != 0) bonesOn(bones[b].Vertices[i]).Add(b);
+        }
 
         public int NumberBones { get { return bones.Length; } }
         public string GetBoneName(int bone) { return bones[bone].Name; }
@@ -299,10 +307,8 @@ namespace Microsoft.DirectX.Direct3D
 
         HashSet<int> bonesOn(int vertex)
         {
-            HashSet<int> result = new HashSet<int>();
-            for (int b = 0; b < bones.Length; b++)
-                for (int i = 0; i < bones[b].Vertices.Length; i++)
-                    if (bones[b].Vertices[i] == vertex && bones[b].Weights[i] != 0) result.Add(b);
+            HashSet<int> result;
+            if (!vertexBones.TryGetValue(vertex, out result)) vertexBones[vertex] = result = new HashSet<int>();
             return result;
         }
 
