@@ -86,6 +86,37 @@ namespace Melretro.Tests
             }
         }
 
+        static bool anyText(Bitmap shot, Rectangle area)
+        {
+            for (int x = area.Left; x < area.Right; x++)
+                for (int y = area.Top; y < area.Bottom; y++)
+                    if (shot.GetPixel(x, y).ToArgb() != Color.Black.ToArgb()) return true;
+            return false;
+        }
+
+        [Fact]
+        public void LightsInfoDrawsEachLightInItsOwnColumn()
+        {
+            using (MdxEngine engine = new MdxEngine())
+            {
+                engine.Graph.Lights[0].Type = LightType.Directional;
+                engine.Graph.Lights[0].Diffuse = Color.Red;
+                engine.Graph.Lights[0].Enabled = true;
+                Bitmap shot = null;
+                engine.DrawEvent += (s, e) =>
+                {
+                    engine.Graph.Clear(ClearFlags.Target, Color.Black, 1, 0);
+                    engine.DrawLightsInfo(new Point(10, 10), 12, 100, Color.White);
+                    shot = MdxGraph.GetBackBuffer(engine.Graph);
+                };
+                engine.NoWaitUpdateFlag = true;
+                engine.Update();
+
+                Assert.True(anyText(shot, new Rectangle(110, 10, 30, 12)));
+                Assert.False(anyText(shot, new Rectangle(10, 10 + 11 * 12, 90, 120)));
+            }
+        }
+
         [Fact]
         public void DeviceResetKeepsStatesAndSetsWindow()
         {

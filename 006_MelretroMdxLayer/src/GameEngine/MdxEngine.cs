@@ -309,8 +309,11 @@ namespace Melretro.MdxLayer.GameEngine
 		}
 		public void DrawLightsInfo(Point position, int lineHeight, int rowWidth, Color color)
 		{
+			Point top = position;
 			for (int i = 0; i < Graph.Lights.Count; i++)
 			{
+				// Each light gets its own column, starting at the same top as the first.
+				position = new Point(top.X + i * rowWidth, top.Y);
 				Font.DrawText(null, "Light" + i.ToString("00"), position, color);
 				drawT(ref position, "Amb : " + Graph.Lights[i].Ambient       , lineHeight, color);
 				drawT(ref position, "Dif : " + Graph.Lights[i].Diffuse       , lineHeight, color);
