@@ -12,7 +12,7 @@ using System.Windows.Forms;
 namespace Microsoft.DirectX.Direct3D
 {
     [Flags] public enum ClearFlags { Target = 1, ZBuffer = 2 }
-    [Flags] public enum CreateFlags { SoftwareVertexProcessing = 0x20, HardwareVertexProcessing = 0x40, PureDevice = 0x10 }
+    [Flags] public enum CreateFlags { SoftwareVertexProcessing = 0x20, HardwareVertexProcessing = 0x40 }
     [Flags] public enum SpriteFlags { AlphaBlend = 0x10, SortDepthBackToFront = 0x80 }
     [Flags] public enum VertexFormats { Position = 0x2, Normal = 0x10, Diffuse = 0x40 }
     [Flags] public enum MeshFlags { OptimizeVertexCache = 0x4000000, SystemMemory = 0x110, Managed = 0x220 }
@@ -49,8 +49,6 @@ namespace Microsoft.DirectX.Direct3D
 
     public static class Manager
     {
-        public static AdapterListCollection Adapters { get; } = new AdapterListCollection();
-
         public static Caps GetDeviceCaps(int adapter, DeviceType deviceType) { return new Caps(); }
 
         /// <summary>Every format pair is taken, with no multisample quality levels.</summary>
@@ -60,16 +58,6 @@ namespace Microsoft.DirectX.Direct3D
             qualityLevels = 0;
             return true;
         }
-    }
-
-    public class AdapterListCollection
-    {
-        public AdapterInformation Default { get; } = new AdapterInformation();
-    }
-
-    public class AdapterInformation
-    {
-        public int Adapter { get { return 0; } }
     }
 
     /// <summary>Vertices are processed in software, so no hardware transform and lighting.</summary>
@@ -83,7 +71,6 @@ namespace Microsoft.DirectX.Direct3D
     public class DeviceCapabilities
     {
         public bool SupportsHardwareTransformAndLight { get { return false; } }
-        public bool SupportsPureDevice { get { return false; } }
     }
 
     public class PresentParameters
@@ -109,6 +96,7 @@ namespace Microsoft.DirectX.Direct3D
 
     public struct DeviceCreationParameters
     {
+        public int AdapterOrdinal { get; internal set; }
         public IntPtr FocusWindowHandle { get; internal set; }
     }
 
@@ -128,11 +116,13 @@ namespace Microsoft.DirectX.Direct3D
         public Color Ambient;
         public Color Specular;
         public Color Emissive;
+        public float SpecularSharpness;
     }
 
     public class Device : IDisposable
     {
         readonly Control window;
+        readonly int adapter;
         PresentParameters presentParameters;
         Bitmap backBuffer;
         Rectangle windowedBounds;
@@ -145,6 +135,7 @@ namespace Microsoft.DirectX.Direct3D
             PresentParameters presentationParameters)
         {
             window = renderWindow;
+            this.adapter = adapter;
             Lights = new Lights();
             Transform = new Transforms();
             DeviceCaps = new Caps();
@@ -158,7 +149,7 @@ namespace Microsoft.DirectX.Direct3D
         public PresentParameters PresentationParameters { get { return presentParameters.Copy(); } }
         public DeviceCreationParameters CreationParameters
         {
-            get { return new DeviceCreationParameters { FocusWindowHandle = window == null ? IntPtr.Zero : window.Handle }; }
+            get { return new DeviceCreationParameters { AdapterOrdinal = adapter, FocusWindowHandle = window == null ? IntPtr.Zero : window.Handle }; }
         }
         public Caps DeviceCaps { get; private set; }
         public RenderStates RenderState { get; private set; }
@@ -439,11 +430,14 @@ namespace Microsoft.DirectX.Direct3D
         }
     }
 
-    public class Surface
+    public class Surface : IDisposable
     {
         internal Surface(Bitmap bitmap) { Bitmap = bitmap; }
 
         internal Bitmap Bitmap { get; private set; }
+
+        /// <summary>The bitmap is the device's back buffer, so the device keeps it.</summary>
+        public void Dispose() { }
     }
 
     public static class SurfaceLoader

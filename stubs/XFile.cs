@@ -169,7 +169,7 @@ namespace Microsoft.DirectX.Direct3D
             o.Rewind();
             Material m = new Material();
             m.Diffuse = readColor(o, true);
-            o.NextFloat();
+            m.SpecularSharpness = o.NextFloat();
             m.Specular = readColor(o, false);
             m.Emissive = readColor(o, false);
             string texture = null;

@@ -53,6 +53,10 @@ namespace Melretro.Tests
             Assert.Equal(PressFlags.Up, state[3]);
             Assert.Equal(new[] { PressFlags.None, PressFlags.None, PressFlags.None, PressFlags.None },
                 new[] { state.PovUp, state.PovRight, state.PovDown, state.PovLeft });
+
+            state.Update(joy((int)JoystickOffset.PointOfView0, 0, (int)JoystickOffset.PointOfView0, 9000));
+            Assert.Equal(new[] { PressFlags.None, PressFlags.Press, PressFlags.None, PressFlags.None },
+                new[] { state.PovUp, state.PovRight, state.PovDown, state.PovLeft });
         }
 
         [Fact]
@@ -78,6 +82,15 @@ namespace Melretro.Tests
             assign.Update(keys, null);
             Assert.Equal(InputAssign.Center, assign.Y);
             Assert.False(assign.UpFlag || assign.DownFlag);
+
+            assign.Update(null, joystick);
+            Assert.True(assign.PressesAct(1));
+            joystick.Update(joy((int)JoystickOffset.Button0 + 1, 0));
+            assign.Update(null, joystick);
+            Assert.False(assign.PressesAct(1));
+
+            InputAssign unassigned = new InputAssign(new[] { Key.W, Key.D, Key.S, Key.A }, new Key[0], new int[0], 0);
+            Assert.Empty(unassigned.GetJoystickActSettings());
         }
 
         [Fact]

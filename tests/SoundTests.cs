@@ -59,6 +59,13 @@ namespace Melretro.Tests
             Assert.False(tracks[0].Status.Playing);
             Assert.True(tracks[1].Status.Playing);
             Assert.Equal(MdxSound.ToDecibelVolume(0.5f), tracks[1].Volume);
+
+            // A change before the fade ends stops the track still fading out.
+            bgm.ChangeAndStartBgm(0, BgmPlayer.FadingType.FadeOut, 4);
+            bgm.Update();
+            bgm.ChangeAndStartBgm(0, BgmPlayer.FadingType.Normal, 0);
+            Assert.False(tracks[1].Status.Playing);
+            Assert.True(tracks[0].Status.Playing);
         }
 
         [Fact]

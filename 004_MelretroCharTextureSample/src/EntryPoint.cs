@@ -64,7 +64,7 @@ namespace Melretro.CharTextureSample {
             dictionary.GetValue(name),
             random.Next(40, 600), 0,
             random.Next(0, 240),
-            random.Next(1) + 1.0f,
+            (float)random.NextDouble() + 1.0f,
             random.Next(1,3) / 20.0f
           ));
         }

@@ -243,7 +243,7 @@ namespace Melretro.MdxLayer
     public static float ToYxAngle(float angle)
     {
       angle = NormalizeAngle(angle);
-      if (angle <= Math.PI * 2)
+      if (angle <= Math.PI / 2)
         return (float)((Math.PI / 2) - angle);
 
       return (float)(Math.PI * (5.0 / 2.0) - angle);

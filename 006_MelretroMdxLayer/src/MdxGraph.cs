@@ -72,6 +72,8 @@ namespace Melretro.MdxLayer {
             // on the sphere.
             device.SetTexture(0, null);
             mesh.DrawSubset(0);
+            // The sphere is made for this one draw, so it is released right after it.
+            mesh.Dispose();
         }
 
         /// <summary>
@@ -330,13 +332,16 @@ namespace Melretro.MdxLayer {
 
         /// <summary>
         /// The back buffer is written out as BMP in memory and read back in as a Bitmap. The result
-        /// is a copy and does not track later frames.
+        /// is a copy and does not track later frames; the surface and the stream are released.
         /// </summary>
         public static Bitmap GetBackBuffer(Device device) {
             // バックバッファのサーフェイスを取得
-            Surface backBuffer = device.GetBackBuffer(0, 0, BackBufferType.Mono);
+            using (Surface backBuffer = device.GetBackBuffer(0, 0, BackBufferType.Mono))
             // バックバッファのサーフェイスをビットマップに変換
-            return new Bitmap(SurfaceLoader.SaveToStream(ImageFileFormat.Bmp, backBuffer));
+            using (GraphicsStream stream = SurfaceLoader.SaveToStream(ImageFileFormat.Bmp, backBuffer))
+            using (Bitmap bitmap = new Bitmap(stream)) {
+                return new Bitmap(bitmap);
+            }
         }
 
         /// <summary>
@@ -534,11 +539,9 @@ namespace Melretro.MdxLayer {
             if (devcaps.DeviceCaps.SupportsHardwareTransformAndLight
                 && devcaps.MaxVertexBlendMatrices >= 4
                 && !forceSoftwareVertexProcessing) {
-                // A pure device is requested on top of hardware processing only when the adapter
-                // reports support for it.
-                flag = (devcaps.DeviceCaps.SupportsPureDevice)
-                    ? CreateFlags.PureDevice | CreateFlags.HardwareVertexProcessing
-                    : CreateFlags.HardwareVertexProcessing;
+                // No pure device is requested: the draw helpers and resetDevice read render
+                // states, lights and transforms back, which a pure device cannot return.
+                flag = CreateFlags.HardwareVertexProcessing;
             }
 
             PresentParameters pp = new PresentParameters();
@@ -562,7 +565,7 @@ namespace Melretro.MdxLayer {
 
             // The window or full-screen fields are filled last, so they override the fields set
             // above.
-            setupPP(pp, windowed);
+            setupPP(pp, windowed, adapter);
 
             // With no focus window, the device takes the null control overload, and presentation
             // uses pp.DeviceWindow, which is also null here.
@@ -621,7 +624,7 @@ namespace Melretro.MdxLayer {
             PresentParameters pp = device.PresentationParameters;
 
             // ウィンドウモードの設定を反映
-            setupPP(pp, windowed);
+            setupPP(pp, windowed, device.CreationParameters.AdapterOrdinal);
 
             // デバイスをリセット
             resetDevice(device, pp);
@@ -655,7 +658,7 @@ namespace Melretro.MdxLayer {
         }
 
         //-----private
-        private static void setupPP(PresentParameters pp, bool windowed) {
+        private static void setupPP(PresentParameters pp, bool windowed, int adapter) {
             // In windowed mode the back buffer format is Unknown so that it follows the desktop
             // format, and the refresh rate must be 0.
             if (windowed) {
@@ -668,7 +671,7 @@ namespace Melretro.MdxLayer {
                 Format format = Format.R5G6B5; // 16bit
                 int qualityLevels = 0;
                 // 32bit
-                if (Manager.CheckDeviceType(Manager.Adapters.Default.Adapter, DeviceType.Hardware,
+                if (Manager.CheckDeviceType(adapter, DeviceType.Hardware,
                         Format.X8R8G8B8, Format.A8R8G8B8, false, out qualityLevels)) {
                     format = (qualityLevels == 0) ? Format.A8R8G8B8 : Format.X8R8G8B8;
                 }

@@ -142,7 +142,8 @@ namespace Melretro.MdxLayer
 				}
 			}
 			// ポーリングと取得に成功したならば
-			if (polls && buffers != null)
+			// A read with no buffered events gives null; it still yields splitNumber entries.
+			if (polls)
 			{
 				// n counts slices already closed; it never passes splitNumber - 1, so late events
 				// all land in the last slice.
@@ -151,7 +152,7 @@ namespace Melretro.MdxLayer
 				// 前回のポーリング開始時刻と現在の時刻の差を分割する値で割った値を算出する。
 				uint d = (CommonUtilities.timeGetTime() - previousPollTime) / (uint)splitNumber;
 				// 前回のポーリング開始時刻 + 算出値 * ポーリング回数が、バッファされたデータのタイムスタンプより小さいならばそれまでのバッファ・コレクションをキューに挿入し、ループ回数を加える
-				foreach (BufferedData data in buffers)
+				foreach (BufferedData data in buffers ?? new BufferedDataCollection())
 				{
 					// Example: previousPollTime 1000, now 1040, splitNumber 4 gives d = 10; an
 					// event at time 1025 closes slices ending at 1010 and 1020 and goes into the

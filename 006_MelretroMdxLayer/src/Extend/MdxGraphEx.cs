@@ -228,6 +228,7 @@ namespace Melretro.MdxLayer.Extend
                 alpha = (int)(exMaterials[i].Material3D.Specular.A * alphaRate);
                 alpha = alpha < 0 ? 0 : (alpha < 255 ? alpha : 255);
                 materials[i].Specular = Color.FromArgb(alpha, exMaterials[i].Material3D.Specular);
+                materials[i].SpecularSharpness = exMaterials[i].Material3D.SpecularSharpness;
             }
             container.SetUseMaterials(materials);
             if (container.NextContainer != null)

@@ -50,9 +50,11 @@ namespace Melretro.MdxLayer.Extend
                     matrixPaletteLength = Math.Min(256, skinInfo.NumberBones);
                     flags |= Microsoft.DirectX.Direct3D.MeshFlags.SystemMemory;
                 }
-                // Replaces the mesh with an indexed blended one; influence and bones drive the
-                // per-subset draw in drawC.
-                meshData.Mesh = skinInfo.ConvertToIndexedBlendedMesh(meshData.Mesh, flags, adjacency, matrixPaletteLength, out influence, out bones);
+                // Replaces the mesh with an indexed blended one, releasing the one it came from;
+                // influence and bones drive the per-subset draw in drawC.
+                Microsoft.DirectX.Direct3D.Mesh unblendedMesh = meshData.Mesh;
+                meshData.Mesh = skinInfo.ConvertToIndexedBlendedMesh(unblendedMesh, flags, adjacency, matrixPaletteLength, out influence, out bones);
+                unblendedMesh.Dispose();
                 container.Influence = influence;
                 container.MatrixPaletteLength = matrixPaletteLength;
                 container.SetBoneCombinations(bones);

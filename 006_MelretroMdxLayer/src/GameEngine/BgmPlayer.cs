@@ -69,6 +69,8 @@ namespace Melretro.MdxLayer.GameEngine
 		/// <param name="fadingTime">フェードの継続時間を変数単位で指定します。</param>
 		public void ChangeAndStartBgm(int trackNumber, FadingType fadingType, int fadingTime)
 		{
+			// A track still fading out from an unfinished change is stopped before it is forgotten.
+			if (fadingMode != FadingType.Normal) SbList[prevTrack].Stop();
 			// currentTrack starts at 0, so the first change treats track 0 as the previous track.
 			prevTrack = currentTrack;
 			currentTrack = trackNumber;
@@ -89,9 +91,8 @@ namespace Melretro.MdxLayer.GameEngine
 					// フェードアウトはUpdateで処理します。
 					break;
 				case FadingType.CrossFade:
-					// A Volume of 0 is full level in decibels; the first Update that follows
-					// lowers it to the fade-in value.
-					SbList[currentTrack].Volume = 0;
+					// The new track starts at the fade-in value, silent at counter 0.
+					SbList[currentTrack].Volume = MdxSound.ToDecibelVolume(fadeinValue);
 					MdxSound.RestartSound(SbList[currentTrack]);
 					break;
 			}
@@ -102,6 +103,8 @@ namespace Melretro.MdxLayer.GameEngine
 		public void StopBgm()
 		{
 			SbList[currentTrack].Stop();
+			// A fade in progress also stops the track fading out; PlayBgm resumes it.
+			if (fadingMode != FadingType.Normal) SbList[prevTrack].Stop();
 			stopFlag = true;
 		}
 		/// <summary>
@@ -110,6 +113,7 @@ namespace Melretro.MdxLayer.GameEngine
 		public void PlayBgm()
 		{
 			SbList[currentTrack].Play(0, BufferPlayFlags.Default);
+			if (fadingMode != FadingType.Normal) SbList[prevTrack].Play(0, BufferPlayFlags.Default);
 			stopFlag = false;
 		}
 		/// <summary>

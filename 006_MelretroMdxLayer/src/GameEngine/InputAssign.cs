@@ -425,15 +425,15 @@ namespace Melretro.MdxLayer.GameEngine
 						  + ", →=" + keyDirs[1].ToString()
 						  + ", ↓=" + keyDirs[2].ToString()
 						  + ", ←=" + keyDirs[3].ToString();
-			// An empty keyActs or joyActs array makes the last-element read throw.
+			// An empty keyActs or joyActs array means no assignment and leaves its text empty.
 			keyActsString = "";
 			for (int i = 0; i < keyActs.Length - 1; i++)
 			{ keyActsString += keyActs[i].ToString() + ", "; }
-			keyActsString += keyActs[keyActs.Length - 1].ToString();
+			if (0 < keyActs.Length) keyActsString += keyActs[keyActs.Length - 1].ToString();
 			joyActsString = "";
 			for (int i = 0; i < joyActs.Length - 1; i++)
 			{ joyActsString += joyActs[i].ToString() + ", "; }
-			joyActsString += joyActs[joyActs.Length - 1].ToString();
+			if (0 < joyActs.Length) joyActsString += joyActs[joyActs.Length - 1].ToString();
 		}
 		/// <summary>
 		/// 現在の割り当て情報を指定した座標に文字列で描画します。
@@ -469,6 +469,9 @@ namespace Melretro.MdxLayer.GameEngine
 		{
 			// XYZ軸のスタート値を設定(仮定1,127は方向のみに作用する,仮定2,128はスロット割り付けも扱う逆説,だがキーボードによる割り当てを通ると必ず127が端数としてまわされる)
 			setBitState(bit32, xyzrCentering, shiftR);
+			// The act buttons start cleared each frame, so a joystick button that is released does not
+			// stay pressed when no keyboard act overwrites it.
+			setBitState((1UL << (MaxButtonValue * 2)) - 1, 0, 0);
 			// キーコンフィグ情報があるならば
 			if (keyDirs != null && keyActs != null && keyState != null)
 			{

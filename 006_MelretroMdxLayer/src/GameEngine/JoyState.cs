@@ -63,7 +63,6 @@ namespace Melretro.MdxLayer.GameEngine
 			PovRight &= ~MdxInput.PressFlags.Change;
 			PovUp    &= ~MdxInput.PressFlags.Change;
 			
-			bool first = false;
 			if (joyBuffer != null)
 				foreach (BufferedData joyData in joyBuffer)
 					switch (joyData.Offset)
@@ -74,13 +73,9 @@ namespace Melretro.MdxLayer.GameEngine
 						case (int)JoystickOffset.Rz: R = joyData.Data; break;
 
 						case (int)JoystickOffset.PointOfView0:
-							if(!first)
-							{
-								// The first POV record in a buffer clears all four directions, so
-								// a later record in the same buffer replaces the earlier one.
-								first = true;
-								clearPov();
-							}
+							// Every POV record clears all four directions, so a later record in
+							// the same buffer replaces the earlier one.
+							clearPov();
 
 							// -1 means the hat is centered, so all four directions stay cleared.
 							if (joyData.Data != -1)

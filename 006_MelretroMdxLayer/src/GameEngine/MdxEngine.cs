@@ -182,9 +182,12 @@ namespace Melretro.MdxLayer.GameEngine
 
 				if ((KeyState[Key.Escape] & MdxInput.PressFlags.Press) != 0)
 				{
-					// The device returns to windowed mode before closing. The close itself waits
-					// until Update finishes its current frame.
+					// The device returns to windowed mode before closing, with Recovering and
+					// Recoveried around its reset. The close itself waits until Update finishes its
+					// current frame.
+					if (Recovering != null) Recovering(this, System.EventArgs.Empty);
 					MdxGraph.ToggleWindowed(Graph, true, DefaultClientSize);
+					if (Recoveried != null) Recoveried(this, System.EventArgs.Empty);
 					closeFlag = true;
 				}
 			}
@@ -192,8 +195,8 @@ namespace Melretro.MdxLayer.GameEngine
 		}
 
 		/// <summary>
-		/// Recovering and Recoveried fire only around a windowed or fullscreen switch, so handlers
-		/// can release and rebuild device resources.
+		/// Recovering and Recoveried fire only around a windowed or fullscreen switch (and the
+		/// reset Esc makes), so handlers can release and rebuild device resources.
 		/// </summary>
 		public void ToggleGraphParameters(bool windowed, int frameSkip, bool syncFlag)
 		{
