@@ -69,25 +69,24 @@ namespace Melretro.SpriteSample{
 
 			engine.Accelerate();
 
-			// Only bit 0x01 of each key state is tested, and a held key moves one unit on every
-			// move event.
-			if(((int)engine.KeyState[Key.UpArrow]	& 0x01) != 0){position.Y -= 1.0f;}
-			if(((int)engine.KeyState[Key.RightArrow]	& 0x01) != 0){position.X += 1.0f;}
-			if(((int)engine.KeyState[Key.DownArrow]	& 0x01) != 0){position.Y += 1.0f;}
-			if(((int)engine.KeyState[Key.LeftArrow]	& 0x01) != 0){position.X -= 1.0f;}
+			// A held key moves one unit on every move event.
+			if((engine.KeyState[Key.UpArrow]	& MdxInput.PressFlags.Press) != 0){position.Y -= 1.0f;}
+			if((engine.KeyState[Key.RightArrow]	& MdxInput.PressFlags.Press) != 0){position.X += 1.0f;}
+			if((engine.KeyState[Key.DownArrow]	& MdxInput.PressFlags.Press) != 0){position.Y += 1.0f;}
+			if((engine.KeyState[Key.LeftArrow]	& MdxInput.PressFlags.Press) != 0){position.X -= 1.0f;}
 
 			// 0.990099 is about 1/1.01, so one Z press undoes one X press; for example 1.0 × 1.01
 			// × 0.990099 ≈ 1.0. Scale only multiplies, so it never reaches zero or turns negative,
 			// though it can keep shrinking toward zero.
-			if(((int)engine.KeyState[Key.Z]			& 0x01) != 0){scale.X	*= 0.990099f;}
-			if(((int)engine.KeyState[Key.X]			& 0x01) != 0){scale.X	*= 1.010000f;}
-			if(((int)engine.KeyState[Key.C]			& 0x01) != 0){scale.Y	*= 0.990099f;}
-			if(((int)engine.KeyState[Key.V]			& 0x01) != 0){scale.Y	*= 1.010000f;}
+			if((engine.KeyState[Key.Z]			& MdxInput.PressFlags.Press) != 0){scale.X	*= 0.990099f;}
+			if((engine.KeyState[Key.X]			& MdxInput.PressFlags.Press) != 0){scale.X	*= 1.010000f;}
+			if((engine.KeyState[Key.C]			& MdxInput.PressFlags.Press) != 0){scale.Y	*= 0.990099f;}
+			if((engine.KeyState[Key.V]			& MdxInput.PressFlags.Press) != 0){scale.Y	*= 1.010000f;}
 
 			// Direction is never wrapped, so holding A or S grows it without bound; 0.1 per event
 			// is the step shown in the status line.
-			if(((int)engine.KeyState[Key.A]			& 0x01) != 0){direction	-= 0.1f;}
-			if(((int)engine.KeyState[Key.S]			& 0x01) != 0){direction	+= 0.1f;}
+			if((engine.KeyState[Key.A]			& MdxInput.PressFlags.Press) != 0){direction	-= 0.1f;}
+			if((engine.KeyState[Key.S]			& MdxInput.PressFlags.Press) != 0){direction	+= 0.1f;}
 		}
 
 

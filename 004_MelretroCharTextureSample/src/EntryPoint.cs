@@ -55,7 +55,7 @@ namespace Melretro.CharTextureSample {
       }
 
       //キーが押された瞬間のみ処理を行う
-      for (int i = 0; i < 256 /* 256個のキーすべてをチェック */; i++) {
+      for (int i = 0; i < KeyState.KeyboardLength /* 256個のキーすべてをチェック */; i++) {
         // Only the Down state is acted on, so a held key adds one sprite, not one per tick.
         if (engine.KeyState[(Key)i] == MdxInput.PressFlags.Down) {
           // Codes with no Key member give a null name here.

@@ -13,11 +13,11 @@ namespace Melretro.MdxLayer
     {
       // A zero-length vector makes this a division by zero, giving NaN, and NaN then passes
       // through the clamp below unchanged.
-      float dot = Microsoft.DirectX.Vector3.Dot(vectorB, vectorA) / (vectorB.Length() * vectorA.Length());
+      float dot = Vector3.Dot(vectorB, vectorA) / (vectorB.Length() * vectorA.Length());
       // Rounding can push the cosine slightly past ±1, and Acos returns NaN there, so it is
       // clamped to [-1, 1] first.
       dot = dot < -1 ? -1 : dot <= 1 ? dot : 1;
-      return Math.Acos((double)dot);
+      return Math.Acos(dot);
     }
 
     /// <summary>

@@ -35,7 +35,7 @@ namespace Melretro.TpsSample
         /// <summary>
         /// Matches a 4:3 window. A form of another shape would stretch the picture.
         /// </summary>
-        private const float CAMERA_ASPECT = 1.3333334f;
+        private const float CAMERA_ASPECT = 4f / 3f;
         private const float CAMERA_Z_NEAR = 1;
         private const float CAMERA_Z_FAR = 1000;
 

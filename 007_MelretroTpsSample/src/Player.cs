@@ -139,7 +139,7 @@ namespace Melretro.TpsSample
 			{ accele = -BRAKE; }
 
             // ロックオン切り替え
-            if (engine.KeyState[Key.X] == (MdxInput.PressFlags.Press | MdxInput.PressFlags.Change))
+            if (engine.KeyState[Key.X] == MdxInput.PressFlags.Down)
             { IsLockon = !IsLockon; }
             // 常に原点を正面とするかどうか
             if (IsLockon)

@@ -46,8 +46,8 @@ namespace Melretro.MdxLayer.GameEngine
 
 			for (int i = 0; i < buttons.Length; i++)
 				buttons[i] = MdxInput.PressFlags.None;		
-			// Axes start at 127, before any buffered axis data arrives.
-			X = Y = Z = R = 127;
+			// Axes start at the centre, before any buffered axis data arrives.
+			X = Y = Z = R = MdxInput.JoystickAnalogCenter;
 
 			this.clearPov();
 		}

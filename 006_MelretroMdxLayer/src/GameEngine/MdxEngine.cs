@@ -165,11 +165,10 @@ namespace Melretro.MdxLayer.GameEngine
 			{
 				if (enterFlag)
 				{
-					// Bit 0 is tested directly as the Press flag of either the left or the right
-					// modifier key.
-					bool shiftFlag = ((int)(KeyState[Key.LeftShift] | KeyState[Key.RightShift]) & 0x01) != 0;
-					bool altFlag   = ((int)(KeyState[Key.LeftAlt]   | KeyState[Key.RightAlt])   & 0x01) != 0;
-					bool ctrlFlag  = ((int)(KeyState[Key.LeftControl] | KeyState[Key.RightControl]) & 0x01) != 0;
+					// Either the left or the right modifier key counts.
+					bool shiftFlag = ((KeyState[Key.LeftShift] | KeyState[Key.RightShift]) & MdxInput.PressFlags.Press) != 0;
+					bool altFlag   = ((KeyState[Key.LeftAlt]   | KeyState[Key.RightAlt])   & MdxInput.PressFlags.Press) != 0;
+					bool ctrlFlag  = ((KeyState[Key.LeftControl] | KeyState[Key.RightControl]) & MdxInput.PressFlags.Press) != 0;
 					
 					bool windowedFlag = altFlag  ? !Graph.PresentationParameters.Windowed : Graph.PresentationParameters.Windowed;
 					// FrameSkip clamps anything above SkipMax back to 0, so Ctrl+Enter cycles 0,
