@@ -120,32 +120,32 @@ namespace Melretro.ArfSample
 			engine.Graph.BeginScene();
 
 			Point pos = new Point(10, 10);
-			int rowWidth = 12;
+			int lineHeight = 12;
 			int col1 = 200;
 			int col2 = 10;
-			int col3 = 360;
+			int line = 360;
 
 			//▼　情報を出力
-			engine.DrawEngineInfo(pos, rowWidth, Color.White);
+			engine.DrawEngineInfo(pos, lineHeight, Color.White);
 			pos.X = col1;
-			engine.DrawInputInfo(pos, rowWidth, 100, Color.White);
+			engine.DrawInputInfo(pos, lineHeight, 100, Color.White);
 			pos.X = col2;
 			// The help and status text starts lower down, below the engine and input info.
-			pos.Y = col3;
+			pos.Y = line;
 			engine.Font.DrawText(null, "移動      : ↑、→、↓、←", pos, Color.Pink);
-			engine.Font.DrawText(null, "スケールX : Z、X", pos.X, pos.Y += rowWidth, Color.Pink);
-			engine.Font.DrawText(null, "スケールY : C、V", pos.X, pos.Y += rowWidth, Color.Pink);
-			engine.Font.DrawText(null, "回転      : A、S", pos.X, pos.Y += rowWidth, Color.Pink);
-			engine.Font.DrawText(null, "カメラ移動: 左ドラッグ", pos.X, pos.Y += rowWidth, Color.Pink);
-			engine.Font.DrawText(null, "カメラ前後: 右ドラッグ", pos.X, pos.Y += rowWidth, Color.Pink);
-			pos.Y += rowWidth;
+			engine.Font.DrawText(null, "スケールX : Z、X", pos.X, pos.Y += lineHeight, Color.Pink);
+			engine.Font.DrawText(null, "スケールY : C、V", pos.X, pos.Y += lineHeight, Color.Pink);
+			engine.Font.DrawText(null, "回転      : A、S", pos.X, pos.Y += lineHeight, Color.Pink);
+			engine.Font.DrawText(null, "カメラ移動: 左ドラッグ", pos.X, pos.Y += lineHeight, Color.Pink);
+			engine.Font.DrawText(null, "カメラ前後: 右ドラッグ", pos.X, pos.Y += lineHeight, Color.Pink);
+			pos.Y += lineHeight;
 			engine.Font.DrawText(null, "Object情報: X = "
 				+ position.X.ToString("0.00")
 				+ ", Y = " + position.Y.ToString("0.00")
 				+ ", Z =" + position.Z.ToString("0.00")
-				+ ", Direction = " + direction.ToString("0.00") , pos.X, pos.Y += rowWidth, Color.Yellow);
+				+ ", Direction = " + direction.ToString("0.00") , pos.X, pos.Y += lineHeight, Color.Yellow);
 			engine.Font.DrawText(null, "Camera情報: r = " + camera.Radius.ToString("0.00")
-				+ ", θ = " + camera.ThetaAngle.ToString("0.00") + ", φ = " + camera.PhiAngle.ToString("0.00"), pos.X, pos.Y += rowWidth, Color.Yellow);
+				+ ", θ = " + camera.ThetaAngle.ToString("0.00") + ", φ = " + camera.PhiAngle.ToString("0.00"), pos.X, pos.Y += lineHeight, Color.Yellow);
 
 			//▼　Objectの姿勢と位置を更新
 			Matrix scaleMatrix = Matrix.Scaling(new Vector3(scale.X, scale.Y, (scale.X + scale.Y) / 2));

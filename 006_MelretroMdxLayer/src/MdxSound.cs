@@ -74,11 +74,11 @@ namespace Melretro.MdxLayer
 		{
 			// With no window the level is Normal, which takes a null owner; Priority needs a real
 			// window.
-			Device Output = new Device();
+			Device output = new Device();
 			CooperativeLevel coope = focusWindow != null ?
 				CooperativeLevel.Priority : CooperativeLevel.Normal;
-			Output.SetCooperativeLevel(focusWindow, coope);
-			return Output;
+			output.SetCooperativeLevel(focusWindow, coope);
+			return output;
 		}
 	}
 }

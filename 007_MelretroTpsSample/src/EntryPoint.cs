@@ -145,13 +145,13 @@ namespace Melretro.TpsSample
             engine.Graph.DrawXyzAxis(Matrix.Identity, 200);
 
             // 平行地平面
-            float PlaneSize = 1000;
+            float planeSize = 1000;
             // Each 1000-unit plane is split by 40 lines, so a square is 25 units, the same as five
             // frames at MAX_SPEED.
             int squares = 40;
-            engine.Graph.DrawXPlane(Matrix.Identity, PlaneSize, squares, Color.Red);
-            engine.Graph.DrawYPlane(Matrix.Identity, PlaneSize, squares, Color.Green);
-            engine.Graph.DrawZPlane(Matrix.Identity, PlaneSize, squares, Color.Blue);
+            engine.Graph.DrawXPlane(Matrix.Identity, planeSize, squares, Color.Red);
+            engine.Graph.DrawYPlane(Matrix.Identity, planeSize, squares, Color.Green);
+            engine.Graph.DrawZPlane(Matrix.Identity, planeSize, squares, Color.Blue);
 
             engine.Graph.EndScene();
         }

@@ -7,8 +7,8 @@ namespace Melretro.MdxLayer.Extend
 	///<summary>球(原点を中心に回転する)</summary>
 	public class Camera
 	{
-		private Vector3 tar;
-		private float   xya;
+		private Vector3 targetPosition;
+		private float   phiAngle;
 
 		#region プロパティ
 		/// <summary>半径r、距離</summary>
@@ -17,26 +17,26 @@ namespace Melretro.MdxLayer.Extend
 		/// <summary>見つめるターゲット位置</summary>
 		public Vector3 TargetPosition
 		{
-			get { return tar; }
-			set { tar = value; }
+			get { return targetPosition; }
+			set { targetPosition = value; }
 		}
 		/// <summary>見つめるターゲット位置X</summary>
 		public float TargetX
 		{
-			get { return tar.X; }
-			set { tar.X = value; }
+			get { return targetPosition.X; }
+			set { targetPosition.X = value; }
 		}
 		/// <summary>見つめるターゲット位置Y</summary>
 		public float TargetY
 		{
-			get { return tar.Y; }
-			set { tar.Y = value; }
+			get { return targetPosition.Y; }
+			set { targetPosition.Y = value; }
 		}
 		/// <summary>見つめるターゲット位置Z</summary>
 		public float TargetZ
 		{
-			get { return tar.Z; }
-			set { tar.Z = value; }
+			get { return targetPosition.Z; }
+			set { targetPosition.Z = value; }
 		}
 
 		/// <summary>
@@ -50,10 +50,10 @@ namespace Melretro.MdxLayer.Extend
 		/// </summary>
 		public float PhiAngle
 		{
-			get { return xya; }
+			get { return phiAngle; }
 			// Phi is clamped just below ±π/2, so the view direction never becomes parallel to the
 			// up vector and LookAt never degenerates.
-			set { xya = value < -1.560796327018414 ? -1.560796327018414f : (value < 1.560796327018414 ? value : 1.560796327018414f); } 
+			set { phiAngle = value < -1.560796327018414 ? -1.560796327018414f : (value < 1.560796327018414 ? value : 1.560796327018414f); } 
 		}
 		/// <summary>カメラの視野角</summary>
 		public float FieldOfView { get; set; }
