@@ -53,10 +53,8 @@ namespace Melretro.EmptyProject
             // 呼び出し元は MdxEngine
             MdxEngine engine = (MdxEngine)sender;
 
-            // Accelerate belongs to MdxEngine and its body is not visible here, so nothing here
-            // shows what it changes. It runs on every raise of MoveEvent, not once, so any effect
-            // it has repeats with each move. The cast above assumes the engine is always the
-            // sender, and it throws InvalidCastException if any other object raises this event.
+            // Runs on every move, so the engine's hotkeys (Alt, Ctrl and Shift+Enter, Esc) are
+            // read each frame.
             engine.Accelerate();
         }
 
