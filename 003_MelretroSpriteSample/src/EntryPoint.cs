@@ -70,23 +70,23 @@ namespace Melretro.SpriteSample{
 			engine.Accelerate();
 
 			// A held key moves one unit on every move event.
-			if((engine.KeyState[Key.UpArrow]	& MdxInput.PressFlags.Press) != 0){position.Y -= 1.0f;}
-			if((engine.KeyState[Key.RightArrow]	& MdxInput.PressFlags.Press) != 0){position.X += 1.0f;}
-			if((engine.KeyState[Key.DownArrow]	& MdxInput.PressFlags.Press) != 0){position.Y += 1.0f;}
-			if((engine.KeyState[Key.LeftArrow]	& MdxInput.PressFlags.Press) != 0){position.X -= 1.0f;}
+			if(engine.KeyState.Presses(Key.UpArrow)){position.Y -= 1.0f;}
+			if(engine.KeyState.Presses(Key.RightArrow)){position.X += 1.0f;}
+			if(engine.KeyState.Presses(Key.DownArrow)){position.Y += 1.0f;}
+			if(engine.KeyState.Presses(Key.LeftArrow)){position.X -= 1.0f;}
 
 			// 0.990099 is about 1/1.01, so one Z press undoes one X press; for example 1.0 × 1.01
 			// × 0.990099 ≈ 1.0. Scale only multiplies, so it never reaches zero or turns negative,
 			// though it can keep shrinking toward zero.
-			if((engine.KeyState[Key.Z]			& MdxInput.PressFlags.Press) != 0){scale.X	*= 0.990099f;}
-			if((engine.KeyState[Key.X]			& MdxInput.PressFlags.Press) != 0){scale.X	*= 1.010000f;}
-			if((engine.KeyState[Key.C]			& MdxInput.PressFlags.Press) != 0){scale.Y	*= 0.990099f;}
-			if((engine.KeyState[Key.V]			& MdxInput.PressFlags.Press) != 0){scale.Y	*= 1.010000f;}
+			if(engine.KeyState.Presses(Key.Z)){scale.X	*= 0.990099f;}
+			if(engine.KeyState.Presses(Key.X)){scale.X	*= 1.010000f;}
+			if(engine.KeyState.Presses(Key.C)){scale.Y	*= 0.990099f;}
+			if(engine.KeyState.Presses(Key.V)){scale.Y	*= 1.010000f;}
 
 			// Direction is never wrapped, so holding A or S grows it without bound; 0.1 per event
 			// is the step shown in the status line.
-			if((engine.KeyState[Key.A]			& MdxInput.PressFlags.Press) != 0){direction	-= 0.1f;}
-			if((engine.KeyState[Key.S]			& MdxInput.PressFlags.Press) != 0){direction	+= 0.1f;}
+			if(engine.KeyState.Presses(Key.A)){direction	-= 0.1f;}
+			if(engine.KeyState.Presses(Key.S)){direction	+= 0.1f;}
 		}
 
 
